@@ -251,7 +251,6 @@ public class PhysicsChunk
             // neighbours is built only once.
             nearbyVoxels.RemoveAll((Vector3 v) => floatingChunk.Contains(v));
             PhysicsChunk chunk = new PhysicsChunk(coord, world);
-            chunk.Init();
             // 3 mass per voxel, so 10 voxels weigh 30.
             chunk.SetMass(floatingChunk.Count * 3);
             foreach (Vector3 vec in floatingChunk)
