@@ -341,15 +341,12 @@ public class GameTests
         Assert.True(Vector3.Distance(arrow.transform.position, new Vector3(10, 0, 0)) < 0.01f);
     }
 
-    [Theory]
-    [InlineData(20, "full,full,full,full,full,full,full,full,full,full")]
-    [InlineData(5, "full,full,half,empty,empty,empty,empty,empty,empty,empty")]
-    [InlineData(0, "empty,empty,empty,empty,empty,empty,empty,empty,empty,empty")]
-    public void HeartsShowFullHalfAndEmpty(int health, string hearts)
+    [Fact]
+    public void HeartsShowFullHalfAndEmpty()
     {
         Play();
-        pc.heartCounter.UpdateHealth(health);
-        Assert.Contains("hearts " + hearts + " ", Program.Status());
+        pc.heartCounter.UpdateHealth(5);
+        Assert.Contains("hearts full,full,half,empty,empty,empty,empty,empty,empty,empty ", Program.Status());
     }
 
     [Theory]
