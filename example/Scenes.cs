@@ -170,7 +170,6 @@ public static class Scenes
         Box(body, 0.6f, 0.8f, 0.4f, "Enemy");
         body.AddComponent<ZombieController>();
         BasicIKController controller = body.AddComponent<BasicIKController>();
-        controller.leftLegRagdoll = controller.rightLegRagdoll = true;
         GameObject head = Obj("Head", body.transform, 0, 0.65f);
         controller.headRb = Add<Rigidbody>(head);
         controller.headRb.isKinematic = true;

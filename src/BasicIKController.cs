@@ -51,7 +51,7 @@ public class BasicIKController : MonoBehaviour
         // Repeating the current state returns early, so a joint is never stored or restored twice.
         if (leftLegRagdoll == b) return;
 
-        if (b) {
+        if (!b) {
             foreach (var item in leftLegSegments)
             {
                 item.GetComponent<Rigidbody>().isKinematic = true;
@@ -71,7 +71,7 @@ public class BasicIKController : MonoBehaviour
     public void SetRightLegRagdoll(bool b) {
         if(rightLegRagdoll == b) return;
 
-        if (b) {
+        if (!b) {
             foreach (var item in rightLegSegments)
             {
                 item.GetComponent<Rigidbody>().isKinematic = true;

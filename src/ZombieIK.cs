@@ -6,8 +6,8 @@ public class ZombieIK : BasicIKThing
     void OnDisable()
     {
         if (leftLeg)
-            mainRb.GetComponent<BasicIKController>().SetLeftLegRagdoll(false);
+            mainRb.GetComponent<BasicIKController>().SetLeftLegRagdoll(true);
         else
-            mainRb.GetComponent<BasicIKController>().SetRightLegRagdoll(false);
+            mainRb.GetComponent<BasicIKController>().SetRightLegRagdoll(true);
     }
 }

@@ -304,6 +304,8 @@ public class GameTests
         Assert.Equal(-2, zombie.health);
         Assert.Contains(Object.FindObjectsOfType<FollowRigidbody>(), f => f.follow.GetComponentInParent<ZombieController>() == zombie);
         Assert.All(zombie.GetComponentsInChildren<BreakableLimb>(), l => Assert.True(!l.enabled && l.other.transform.parent == null && !l.other.GetComponent<Rigidbody>().isKinematic));
+        BasicIKController legs = zombie.GetComponent<BasicIKController>();
+        Assert.All(legs.leftLegSegments.Concat(legs.rightLegSegments), s => Assert.Null(s.GetComponent<CharacterJointDisabler>()));
     }
 
     [Fact]
