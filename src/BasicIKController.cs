@@ -122,7 +122,7 @@ public class BasicIKController : MonoBehaviour
 
         
         Quaternion objectUp = Quaternion.FromToRotation(transform.up, Vector3.up);
-        Vector3 objectForward = Vector3.Cross(targetForward * Vector3.forward, this.rb.transform.forward);
+        Vector3 objectForward = Vector3.Cross(targetForward * Vector3.forward, rb.transform.forward);
         
         // x and z of the from-to rotation turn the up axis back to world up; y of the cross
         // product turns the yaw toward targetForward.
@@ -146,7 +146,7 @@ public class BasicIKController : MonoBehaviour
         for (int i = 0; i < targets.Length; i++)
         {
             RaycastHit hit = new RaycastHit();
-            if (Physics.SphereCast(new Ray(targets[i].transform.position + Vector3.up * 1, -Vector3.up), 0.05f, out hit, 2,LayerMask.GetMask("Ground"))) {
+            if (Physics.SphereCast(new Ray(targets[i].position + Vector3.up * 1, -Vector3.up), 0.05f, out hit, 2,LayerMask.GetMask("Ground"))) {
                 targets[i].position = hit.point + Vector3.up * 0.01f;
             }
             targets[i].position = targets[i].position + zeroYVel * 0.2f;

@@ -26,7 +26,7 @@ public class BlockBreak : MonoBehaviour
 
             // Blocks with id 4 are left intact.
             if(player.world.GetVoxel(pos, false) != 4) {
-                player.world.GetChunkFromVec(pos).EditVoxel(pos, (byte)0, GetComponent<Rigidbody>().velocity.normalized*0.2f, contactPoint.point);
+                player.world.GetChunkFromVec(pos).EditVoxel(pos, 0, GetComponent<Rigidbody>().velocity.normalized*0.2f, contactPoint.point);
                 Destroy(Instantiate(player.blockHitParticle, contactPoint.point, Quaternion.identity), 3);
             }
             
