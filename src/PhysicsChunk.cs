@@ -94,17 +94,15 @@ public class PhysicsChunk
     {
         ClearMeshData();
 
-        // The loop names are swapped, but the index and the position use the same order, so each
-        // cell meshes at its own place.
         for (int y = 0; y < VoxelData.chunkHeight; y++)
         {
-            for (int z = 0; z < VoxelData.chunkWidth * 4; z++)
+            for (int x = 0; x < VoxelData.chunkWidth * 4; x++)
             {
-                for (int x = 0; x < VoxelData.chunkWidth * 4; x++)
+                for (int z = 0; z < VoxelData.chunkWidth * 4; z++)
                 {
-                    if (world.blockTypes[voxelMap[z, y, x]].isSolid)
+                    if (world.blockTypes[voxelMap[x, y, z]].isSolid)
                     {
-                        UpdateMeshData(new Vector3(z, y, x));
+                        UpdateMeshData(new Vector3(x, y, z));
                     }
                 }
             }
@@ -202,8 +200,6 @@ public class PhysicsChunk
 
         List<Vector3> nearbyVoxels = new List<Vector3>();
 
-        int nearbyVoxCount = 0;
-
         for (int i = 0; i < 6; i++)
         {
             Vector3 check = voxel + VoxelData.faceChecks[i];
@@ -213,7 +209,6 @@ public class PhysicsChunk
 
             if (IsVoxelInChunk(checkx, checky, checkz) && voxelMap[checkx, checky, checkz] > 0)
             {
-                nearbyVoxCount += 1;
                 nearbyVoxels.Add(check);
             }
         }
