@@ -101,7 +101,7 @@ public class BasicIKThing : MonoBehaviour
 			} else {
 				//mid bone
                 startDirSucc[i] = GetPositionRootSpace(bones[i+1]) - GetPositionRootSpace(current);
-                bonesLength[i] = (startDirSucc[i]).magnitude;
+                bonesLength[i] = startDirSucc[i].magnitude;
 
                 totalLength += bonesLength[i];
             }
@@ -110,17 +110,17 @@ public class BasicIKThing : MonoBehaviour
     }
 
     void LateUpdate () {
-        bool groundIt = GroundCheck(transform.position + Vector3.up * 0.1f, 0.15f);
+        bool onGround = GroundCheck(transform.position + Vector3.up * 0.1f, 0.15f);
 
-        bool otherGroundIt = true;
+        bool otherOnGround = true;
         if (other != null && other.isActiveAndEnabled) {
-            otherGroundIt = GroundCheck(other.transform.position + Vector3.up * 0.1f, 0.15f);
+            otherOnGround = GroundCheck(other.transform.position + Vector3.up * 0.1f, 0.15f);
         }
 
         //Detects whether the foot can still reach its target position.
         //Also stops the foot from teleporting if the opposite foot can still reach its target position.
         if(Vector3.Distance(transform.parent.parent.position, transform.position) >= totalLength - 0.05f &&
-            otherGroundIt ||
+            otherOnGround ||
             Vector3.Distance(transform.parent.parent.position, transform.position) >= totalLength) {
             // A step starts at 0.05 short of full reach only if the other foot is grounded, and
             // always at full reach; && binds tighter than ||.
@@ -139,7 +139,7 @@ public class BasicIKThing : MonoBehaviour
             target.position = Vector3.Lerp(target.position, targetPos, 10 * Time.deltaTime);
         }
         else {
-            grounded = groundIt;
+            grounded = onGround;
 
 
             //Fake "weight" simulation
@@ -152,7 +152,7 @@ public class BasicIKThing : MonoBehaviour
         }
 
         //leg is grounded now, play sound
-        if(!lastGrounded && groundIt && lastSoundPlayed <= 0) {
+        if(!lastGrounded && onGround && lastSoundPlayed <= 0) {
             SoundManager.PlaySound(World.GetWorld().audioClips[4], 0.5f, transform.position);
             lastSoundPlayed = 0.1f;
         }
@@ -160,7 +160,7 @@ public class BasicIKThing : MonoBehaviour
         if (lastSoundPlayed > 0) {
             lastSoundPlayed -= Time.deltaTime;
         }
-        lastGrounded = groundIt;
+        lastGrounded = onGround;
 
         ResolveIK ();
 	}

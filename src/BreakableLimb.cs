@@ -82,25 +82,25 @@ public class BreakableLimb : MonoBehaviour
 
             if(ai != null && limb1 != null && limb2 != null) { 
 
-                SoftJointLimit joint = new SoftJointLimit();
-                joint.limit = 20f;
-                joint.bounciness = 0;
+                SoftJointLimit limit = new SoftJointLimit();
+                limit.limit = 20f;
+                limit.bounciness = 0;
 
-                var thing = limb2.AddComponent<CharacterJoint>();
-                thing.connectedBody = limb1.GetComponent<Rigidbody>();
-                thing.swing1Limit = joint;
-                thing.swing2Limit = joint;
+                var limb2Joint = limb2.AddComponent<CharacterJoint>();
+                limb2Joint.connectedBody = limb1.GetComponent<Rigidbody>();
+                limb2Joint.swing1Limit = limit;
+                limb2Joint.swing2Limit = limit;
 
-                var thing2 = limb1.AddComponent<CharacterJoint>();
-                thing2.connectedBody = ai.GetComponent<Rigidbody>();
-                thing2.swing1Limit = joint;
-                thing2.swing2Limit = joint;
+                var limb1Joint = limb1.AddComponent<CharacterJoint>();
+                limb1Joint.connectedBody = ai.GetComponent<Rigidbody>();
+                limb1Joint.swing1Limit = limit;
+                limb1Joint.swing2Limit = limit;
 
                 if (limb3 != null) {
-                    var thing3 = limb3.AddComponent<CharacterJoint>();
-                    thing3.connectedBody = limb2.GetComponent<Rigidbody>();
-                    thing3.swing1Limit = joint;
-                    thing3.swing2Limit = joint;
+                    var limb3Joint = limb3.AddComponent<CharacterJoint>();
+                    limb3Joint.connectedBody = limb2.GetComponent<Rigidbody>();
+                    limb3Joint.swing1Limit = limit;
+                    limb3Joint.swing2Limit = limit;
                 }
                 
             }

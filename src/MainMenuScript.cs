@@ -97,9 +97,9 @@ public class MainMenuScript : MonoBehaviour
     {
         sensText.text = sens.ToString("F1");
     }
-    public void SetDist(float sens)
+    public void SetDist(float dist)
     {
-        distText.text = ((int)sens).ToString();
+        distText.text = ((int)dist).ToString();
     }
     public void ConfirmSettings()
     {
